@@ -168,7 +168,11 @@ public class Scene
 					case "finish": Scripts.levelScript.levelState = LevelScript.gameState.FINISHED; break;
 					case "call":
 						MethodInfo tMethod = typeof(CarScriptMCar).GetMethods().First(tFound => tFound.Name == tArgs[0] && tFound.GetParameters().Length == tArgs.Length - 1);
-						tMethod.Invoke(carScript, tMethod.GetParameters().Select((tParameter, i) => Convert.ChangeType(tArgs[i + 1], tParameter.ParameterType, CultureInfo.InvariantCulture)).ToArray());
+						object tResult = tMethod.Invoke(carScript, tMethod.GetParameters().Select((tParameter, i) => Convert.ChangeType(tArgs[i + 1], tParameter.ParameterType, CultureInfo.InvariantCulture)).ToArray());
+						if(tResult != null)
+						{
+							Console.WriteLine(tArgs[0] + " returned " + Convert.ToString(tResult, CultureInfo.InvariantCulture));
+						}
 						break;
 					case "data":
 						FieldInfo tField = typeof(Data).GetField(tArgs[0]);

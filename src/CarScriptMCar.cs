@@ -353,11 +353,11 @@ public class CarScriptMCar : MonoBehaviour
 		{
 			// With t = 0.01, each frame keeps 99% of the old volume, so the volume glides toward 1
 			// (throttle) or 0.5.
-			pCurrentVolume = Mathf.Lerp(1.0f, pCurrentVolume, 0.01f);
+			pCurrentVolume = Mathf.Lerp(pCurrentVolume, 1.0f, 0.01f);
 		}
 		else
 		{
-			pCurrentVolume = Mathf.Lerp(0.5f, pCurrentVolume, 0.01f);
+			pCurrentVolume = Mathf.Lerp(pCurrentVolume, 0.5f, 0.01f);
 		}
 		
 		// For example, at MaxEngineRPM the pitch is (1 + 0.1) × 1.6 = 1.76. Pitch is capped at 5.

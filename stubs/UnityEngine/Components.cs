@@ -44,19 +44,9 @@ namespace UnityEngine
 			pColors[aName] = aColor;
 		}
 
-		public Color GetColor(string aName)
-		{
-			return pColors[aName];
-		}
-
 		public void SetTexture(string aName, Texture aTexture)
 		{
 			pTextures[aName] = aTexture;
-		}
-
-		public Texture GetTexture(string aName)
-		{
-			return pTextures[aName];
 		}
 	}
 
