@@ -60,6 +60,10 @@ public class CarTests
 		Assert.True(GameData.carSpeed > 20);
 		Assert.True(pCar.transform.position.z > 0);
 		Assert.Equal(GameData.carSpeed / 450f * 12f, pCar.GetMotionBlurThreshold());
+		// The wheels roll, and the shadow caster stays between the sun and the car.
+		Assert.NotEqual(0f, GameObject.Find("MuleWheel_LB").transform.localRotation.x);
+		Transform tSun = GameObject.Find("SunLight").transform;
+		Assert.Equal(0f, Vector3.Distance(pCar.transform.position - tSun.forward * 2.5f, GameObject.Find("ShadowProjector").transform.position), 3);
 
 		pScene.Run("2 DownArrow LeftArrow");
 		Assert.Equal(100f, pCar.FrontLeftWheelCollider.brakeTorque);
