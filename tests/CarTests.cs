@@ -2,32 +2,11 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The game keeps its state in statics, as the engine's scripts do, so the tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 /// <summary>
 /// The jobs of the player car, run on the example's scene as the level joins the game's classes.
 /// </summary>
-public class CarTests
+public class CarTests : RaceTest
 {
-	private Scene pScene;
-	private CarScriptMCar pCar;
-
-	private void Race(string aController = "KeyboardInput", string aCar = "Mule", int aTrack = 1, int aStage = 1)
-	{
-		Data.muteAllSound = false;
-		Data.highDetails = false;
-		pScene = new Scene(aCar, aTrack, aController, aStage);
-		pCar = pScene.carScript;
-		pScene.Run("151");
-		Assert.Equal(LevelScript.gameState.RACE, Scripts.levelScript.levelState);
-	}
-
-	private string[] Sounds()
-	{
-		return Object.FindObjectsOfType<AudioSource>().Where(tSource => tSource.isPlaying).Select(tSource => tSource.clip.name).ToArray();
-	}
-
 	[Fact]
 	public void SetUpLoadsTheCarFromTheDataAndBuildsItsParts()
 	{
@@ -100,7 +79,6 @@ public class CarTests
 	[Fact]
 	public void TheCarIsFrozenBeforeTheRaceAndBrakedAfterTheFinish()
 	{
-		Data.highDetails = false;
 		pScene = new Scene("Mule", 1, "KeyboardInput", 1);
 		pCar = pScene.carScript;
 		pScene.Run("100 UpArrow");

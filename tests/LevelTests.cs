@@ -6,25 +6,8 @@ using Xunit;
 /// Sound, ground, reset, crash, lights and controllers of the player car, and the level's managers
 /// that they rest on, on the example's scene.
 /// </summary>
-public class LevelTests
+public class LevelTests : RaceTest
 {
-	private Scene pScene;
-	private CarScriptMCar pCar;
-
-	private void Race(string aController = "KeyboardInput")
-	{
-		Data.muteAllSound = false;
-		Data.highDetails = false;
-		pScene = new Scene("Mule", 1, aController, 1);
-		pCar = pScene.carScript;
-		pScene.Run("151");
-	}
-
-	private string[] Sounds()
-	{
-		return Object.FindObjectsOfType<AudioSource>().Where(tSource => tSource.isPlaying).Select(tSource => tSource.clip.name).ToArray();
-	}
-
 	[Fact]
 	public void EngineSoundFollowsRpmAndSpeedAndGlidesBetweenVolumes()
 	{
