@@ -237,13 +237,21 @@ public class Scene
 			"car=" + (tFlags.Length > 0 ? tFlags.TrimEnd(',') : "-"),
 			"lights=" + Shown(car + "FrontLight1_Dummy"),
 			"brakelights=" + Shown(car + "BrakeLight1_Dummy"),
-			"skidmarks=" + UnityEngine.Object.FindObjectsOfType<Skidmarks>().Sum(tMarks => tMarks.GetComponent<MeshFilter>().mesh.triangles.Length / 6),
+			"skidmarks=" + SkidMarks(),
 			"hud=\"" + GameObject.Find("PickUpText").GetComponent<TextMesh>().text + "\"" + (tWarning.activeSelf ? "+WARNING" : ""),
 			"medals=" + GameData.medalProgression["Medal6"].i + "/" + GameData.medalProgression["Medal7"].i + "/" + GameData.medalProgression["Medal8"].i,
 			"sounds=" + Names(UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(tSource => tSource.isPlaying && !tSource.mute && tSource.volume > 0).Select(tSource => tSource.clip.name)),
 			"fx=" + Names(UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Where(tSystem => tSystem.isPlaying && tSystem.enableEmission).Select(tSystem => tSystem.name.Replace("(Clone)", ""))),
 			"pos=" + carObject.transform.position.ToString().Replace(" ", "")
 		});
+	}
+	
+	/// <summary>
+	/// The skid mark quads laid, over all the wheels' strips.
+	/// </summary>
+	public int SkidMarks()
+	{
+		return UnityEngine.Object.FindObjectsOfType<Skidmarks>().Sum(tMarks => tMarks.GetComponent<MeshFilter>().mesh.triangles.Length / 6);
 	}
 	
 	private string Shown(string aDummy)

@@ -68,27 +68,22 @@ public class LevelTests : RaceTest
 
 		pScene.Run("20 UpArrow Space ground:Street,0.5");
 		Assert.Contains("CarSmokeTarmac_PS", pScene.Status());
-		int tMarks = Marks();
+		int tMarks = pScene.SkidMarks();
 		Assert.True(tMarks >= 4 * 15);
 		pScene.Run("5 UpArrow Space");
-		Assert.True(Marks() > tMarks);
+		Assert.True(pScene.SkidMarks() > tMarks);
 
 		// A new drift starts new strips: its first sections join nothing.
 		pScene.Run("2 UpArrow");
-		tMarks = Marks();
+		tMarks = pScene.SkidMarks();
 		pScene.Run("3 UpArrow Space");
-		Assert.Equal(tMarks, Marks());
+		Assert.Equal(tMarks, pScene.SkidMarks());
 		pScene.Run("1 UpArrow Space");
-		Assert.Equal(tMarks + 4, Marks());
-		tMarks = Marks();
+		Assert.Equal(tMarks + 4, pScene.SkidMarks());
+		tMarks = pScene.SkidMarks();
 
 		pScene.Run("20 UpArrow Space ground:Street,0.9");
-		Assert.Equal(tMarks, Marks());
-	}
-
-	private int Marks()
-	{
-		return Object.FindObjectsOfType<Skidmarks>().Sum(tMarks => tMarks.GetComponent<MeshFilter>().mesh.triangles.Length / 6);
+		Assert.Equal(tMarks, pScene.SkidMarks());
 	}
 
 	[Fact]
