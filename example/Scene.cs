@@ -237,6 +237,7 @@ public class Scene
 			"car=" + (tFlags.Length > 0 ? tFlags.TrimEnd(',') : "-"),
 			"lights=" + Shown(car + "FrontLight1_Dummy"),
 			"brakelights=" + Shown(car + "BrakeLight1_Dummy"),
+			"shader=" + carScript.pCarModel.renderer.material.shader.name,
 			"skidmarks=" + SkidMarks(),
 			"hud=\"" + GameObject.Find("PickUpText").GetComponent<TextMesh>().text + "\"" + (tWarning.activeSelf ? "+WARNING" : ""),
 			"medals=" + GameData.medalProgression["Medal6"].i + "/" + GameData.medalProgression["Medal7"].i + "/" + GameData.medalProgression["Medal8"].i,
@@ -257,7 +258,7 @@ public class Scene
 	private string Shown(string aDummy)
 	{
 		GameObject tDummy = GenericFunctionsScript.FindChild(carObject, aDummy);
-		return tDummy != null && tDummy.activeSelf ? "on" : "off";
+		return tDummy != null && tDummy.activeSelf && tDummy.GetComponentInChildren<Light>().enabled ? "on" : "off";
 	}
 	
 	private static string Names(IEnumerable<string> aNames)

@@ -22,11 +22,11 @@ public class CarTests : RaceTest
 		Assert.Equal(0.8f, pCar.GetComponentInChildren<CharacterShadow>().lightness);
 		Assert.Equal(3.5f, GameObject.Find("ShadowBlob").GetComponent<Projector>().orthoGraphicSize);
 		Assert.IsType<CarKeyboardInput>(pCar.controller);
-		Assert.Contains("lights=on", pScene.Status());
+		Assert.Contains(" lights=on", pScene.Status());
 
 		Race("KeyboardInput", "Chisai", 1, 2);
 		Assert.Equal(140f, pCar.EngineTorque);
-		Assert.Contains("lights=off", pScene.Status());
+		Assert.Contains(" lights=off", pScene.Status());
 	}
 
 	[Fact]
