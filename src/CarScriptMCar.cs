@@ -428,8 +428,8 @@ public class CarScriptMCar : MonoBehaviour
 		
 		LimitVelocity();
 		
-		// Recorded each physics step. UpdateCarMedals in Update measures distance from this to the
-		// current position.
+		// Recorded each physics step and after each UpdateCarMedals, which measures distance from
+		// this to the current position.
 		pOldPosition = transform.position;
 	}
 	
@@ -524,6 +524,8 @@ public class CarScriptMCar : MonoBehaviour
 			
 			pCarBoosting = false;
 			pCarDrifting = false;
+			tSkidVolume = 0;
+			GameData.driftPercentage = Mathf.Max(0f, GameData.driftPercentage - Time.deltaTime * 0.25f);
 			
 			SetupNormalWheels();
 			return;
@@ -536,7 +538,7 @@ public class CarScriptMCar : MonoBehaviour
 		
 		//PHYSICS
 		int tMotorTorqueValue = (int)Mathf.Abs(Mathf.Min(Mathf.Abs(EngineRPM/300)+1.0f, 10));
-		float tGearMul = 1.0f-(CurrentGear / GearRatio.Length);
+		float tGearMul = 1.0f-((float)CurrentGear / GearRatio.Length);
 		RearLeftWheelCollider.motorTorque = EngineTorqueTable[tMotorTorqueValue] * EngineTorque * verticalInput * tGearMul;
 		RearRightWheelCollider.motorTorque = EngineTorqueTable[tMotorTorqueValue] * EngineTorque * verticalInput * tGearMul;
 		FrontLeftWheelCollider.motorTorque = EngineTorqueTable[tMotorTorqueValue] * EngineTorque * verticalInput * tGearMul;
@@ -709,6 +711,7 @@ public class CarScriptMCar : MonoBehaviour
 		{
 			pNitroDistance += tDistance;
 		}
+		pOldPosition = transform.position;
 	}
 	
 	public void BrakeCar()
@@ -1043,7 +1046,8 @@ public class CarScriptMCar : MonoBehaviour
 		{
 			if(pCarBoosting)
 			{
-				pNitroTime += Time.deltaTime;
+				// Shared by all flames, so each adds its share of the frame.
+				pNitroTime += Time.deltaTime / pNitroFlames.Count;
 				pNitroFlames[i].particleSystem.startSize = GameData.nitroPercentage + 0.3f;
 				pNitroFlames[i].SetActive(true);
 			}
@@ -1397,6 +1401,14 @@ public class CarScriptMCar : MonoBehaviour
 			gameObject.transform.FindChild(aCar + "Wheel_LF").gameObject.AddComponent<WheelAlignMCar>().CorrespondingCollider = GameObject.Find("WheelCollider_LF").GetComponent<WheelCollider>();
 			gameObject.transform.FindChild(aCar + "Wheel_RB").gameObject.AddComponent<WheelAlignMCar>().CorrespondingCollider = GameObject.Find("WheelCollider_RB").GetComponent<WheelCollider>();
 			gameObject.transform.FindChild(aCar + "Wheel_RF").gameObject.AddComponent<WheelAlignMCar>().CorrespondingCollider = GameObject.Find("WheelCollider_RF").GetComponent<WheelCollider>();
+		}
+		else
+		{
+			// The car model's own wheels stay, and skid marks and DestroyCar use them.
+			pWheelLB = gameObject.transform.FindChild(aCar + "Wheel_LB").gameObject;
+			pWheelLF = gameObject.transform.FindChild(aCar + "Wheel_LF").gameObject;
+			pWheelRB = gameObject.transform.FindChild(aCar + "Wheel_RB").gameObject;
+			pWheelRF = gameObject.transform.FindChild(aCar + "Wheel_RF").gameObject;
 		}
 	}
 	

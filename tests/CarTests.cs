@@ -71,6 +71,8 @@ public class CarTests : RaceTest
 		Race();
 		pScene.Run("250 UpArrow");
 		Assert.True(pCar.CurrentGear >= 1);
+		// Second gear keeps five sixths of the table's torque: 0.3 × 160 × 5/6 at 1507 rpm.
+		Assert.Equal(40f, pCar.RearLeftWheelCollider.motorTorque, 3);
 		Assert.Contains("ExhaustShift_PS", pScene.Status());
 		pScene.Run("100");
 		Assert.Equal(0, pCar.CurrentGear);
@@ -130,6 +132,20 @@ public class CarTests : RaceTest
 		pScene.Run("50 UpArrow");
 		Assert.True(GameData.driftPercentage < 0.8f);
 		Assert.True(pCar.RearLeftWheelCollider.forwardFriction.extremumValue > 200f);
+
+		// A car that keeps its model's own wheels lays the marks under them.
+		Data.Shared["Car"].d["Mule"].d["Wheel"].s = "none";
+		try
+		{
+			Race();
+			pScene.Run("100 UpArrow");
+			pScene.Run("10 UpArrow Space LeftArrow");
+		}
+		finally
+		{
+			Data.Shared["Car"].d["Mule"].d["Wheel"].s = "Offroad";
+		}
+		Assert.True(pScene.SkidMarks() > 0);
 	}
 
 	[Fact]
