@@ -249,56 +249,56 @@ public class CarScriptMCar : MonoBehaviour
 		case "Mule": 
 			shadowBlob.transform.localPosition = new Vector3(-0.02f, 3, 0.2f);
 			tProjector.aspectRatio = 0.96f;
-			tProjector.orthoGraphicSize = 4.0f;
+			tProjector.orthographicSize = 4.0f;
 			tShadowMaterial.SetColor("_Color", new Color(1,1,1,0.88f));
 			break;
 			
 		case "Bullet350": 
 			shadowBlob.transform.localPosition = new Vector3(0, 2.5f, 0.35f);
 			tProjector.aspectRatio = 0.95f;
-			tProjector.orthoGraphicSize = 3f;
+			tProjector.orthographicSize = 3f;
 			tShadowMaterial.SetColor("_Color", new Color(1,1,1,0.88f));
 			break;
 			
 		case "Giant": 
 			shadowBlob.transform.localPosition = new Vector3(0.05f, 2.5f, 0.2f);
-			tProjector.orthoGraphicSize = 3.5f;
+			tProjector.orthographicSize = 3.5f;
 			tShadowMaterial.SetColor("_Color", new Color(1,1,1,0.88f));
 			break;
 			
 		case "Miyamoto": 
 			shadowBlob.transform.localPosition = new Vector3(0, 2.5f, -0.1f);
-			tProjector.orthoGraphicSize = 3f;
+			tProjector.orthographicSize = 3f;
 			tShadowMaterial.SetColor("_Color", new Color(1,1,1,0.88f));
 			break;
 			
 		case "Rhino": 
 			shadowBlob.transform.localPosition = new Vector3(0, 2.5f, 0f);
-			tProjector.orthoGraphicSize = 3.7f;
+			tProjector.orthographicSize = 3.7f;
 			tShadowMaterial.SetColor("_Color", new Color(1,1,1,1f));
 			break;
 			
 		case "Macari": 
 			shadowBlob.transform.localPosition = new Vector3(0.02f, 2.5f, 0.37f);
-			tProjector.orthoGraphicSize = 3.2f;
+			tProjector.orthographicSize = 3.2f;
 			tShadowMaterial.SetColor("_Color", new Color(1,1,1,0.88f));
 			break;
 
 		case "Vulcan": 
 			shadowBlob.transform.localPosition = new Vector3(0.025f, 2.5f, 0.3f);
-			tProjector.orthoGraphicSize = 3.3f;
+			tProjector.orthographicSize = 3.3f;
 			tShadowMaterial.SetColor("_Color", new Color(1,1,1,0.88f));
 			break;
 			
 		case "Evader": 
 			shadowBlob.transform.localPosition = new Vector3(0f, 2.5f, 0.12f);
-			tProjector.orthoGraphicSize = 2.6f;
+			tProjector.orthographicSize = 2.6f;
 			tShadowMaterial.SetColor("_Color", new Color(1,1,1,0.88f));
 			break;
 			
 		case "Chisai": 
 			shadowBlob.transform.localPosition = new Vector3(0f, 2.5f, 0.5f);
-			tProjector.orthoGraphicSize = 3.1f;
+			tProjector.orthographicSize = 3.1f;
 			tShadowMaterial.SetColor("_Color", new Color(1,1,1,0.88f));
 			break;
 		}

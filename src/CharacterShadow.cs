@@ -36,6 +36,6 @@ public class CharacterShadow : MonoBehaviour
 	{
 		float tRadius = targetForRadius.renderer.bounds.extents.magnitude;
 		pCamera.orthographicSize = tRadius;
-		pProjector.orthoGraphicSize = tRadius;
+		pProjector.orthographicSize = tRadius;
 	}
 }

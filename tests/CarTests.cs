@@ -20,7 +20,7 @@ public class CarTests : RaceTest
 		Assert.Equal(4, pCar.GetComponentsInChildren<WheelAlignMCar>().Length);
 		Assert.Equal(4, Object.FindObjectsOfType<Skidmarks>().Length);
 		Assert.Equal(0.8f, pCar.GetComponentInChildren<CharacterShadow>().lightness);
-		Assert.Equal(3.5f, GameObject.Find("ShadowBlob").GetComponent<Projector>().orthoGraphicSize);
+		Assert.Equal(3.5f, GameObject.Find("ShadowBlob").GetComponent<Projector>().orthographicSize);
 		Assert.IsType<CarKeyboardInput>(pCar.controller);
 		Assert.Contains(" lights=on", pScene.Status());
 

@@ -106,7 +106,7 @@ namespace UnityEngine
 		public Material material;
 		public bool orthographic;
 		public float aspectRatio = 1f;
-		public float orthoGraphicSize = 2f;
+		public float orthographicSize = 2f;
 		public int ignoreLayers;
 	}
 
