@@ -1340,7 +1340,6 @@ public class CarScriptMCar : MonoBehaviour
 	
 	public void BuildWheels(string aCar)
 	{
-		string tWheel = aCar;
 		string tWheelType = Data.Shared["Car"].d[aCar].d["Wheel"].s;
 		
 		if(tWheelType != "none")
@@ -1655,22 +1654,21 @@ public class CarScriptMCar : MonoBehaviour
 	/// </summary>
 	private string CurrentStreetMaterial()
 	{
-		RaycastHit nfoClips;
+		RaycastHit tHit;
 		
 		Ray carBottomRay = new Ray(gameObject.transform.position + new Vector3(0, 0.5f, 0), -Vector3.up);
 		
 		// Casts 100 units straight down from half a unit above the car, against streetLayerMask
 		// only.
-		if (Physics.Raycast(carBottomRay, out nfoClips, 100, streetLayerMask))
+		if (Physics.Raycast(carBottomRay, out tHit, 100, streetLayerMask))
 		{
-			Debug.DrawLine(carBottomRay.origin, nfoClips.point, Color.red);
+			Debug.DrawLine(carBottomRay.origin, tHit.point, Color.red);
 			
 			int submeshNumber = 0;
 			
-			int HitMeshSign = 0;
 			int HitMeshChecker = 0;
 
-			Mesh HitMesh = nfoClips.collider.gameObject.GetComponent<MeshFilter>().mesh;
+			Mesh HitMesh = tHit.collider.gameObject.GetComponent<MeshFilter>().mesh;
 			int SubMeshAmount = HitMesh.subMeshCount;
 			int[] TriangleAmount = new int[SubMeshAmount];
 			for (int i = 0; i < SubMeshAmount; i++)
@@ -1680,7 +1678,7 @@ public class CarScriptMCar : MonoBehaviour
 			for(int i = 0; i < SubMeshAmount; i++)
 			{
 				HitMeshChecker += TriangleAmount[i];
-				if (nfoClips.triangleIndex <= HitMeshChecker-1)
+				if (tHit.triangleIndex <= HitMeshChecker-1)
 				{
 					submeshNumber = i+1;
 					break;
@@ -1690,17 +1688,17 @@ public class CarScriptMCar : MonoBehaviour
 			// Cumulative triangle counts map the hit triangle to its submesh, and so to its
 			// material slot. For example, with counts [10, 20], triangle 15 fails at 10, passes at
 			// 30, and gives submesh 2, which is materials[1].
-			string streetMaterial = nfoClips.transform.GetComponent<MeshRenderer>().materials[submeshNumber - 1].name;
+			string streetMaterial = tHit.transform.GetComponent<MeshRenderer>().materials[submeshNumber - 1].name;
 			if(streetMaterial.Contains("Street"))
 			{
 				// Street materials share one texture laid out by U coordinate: 0.375 to 0.75 is
 				// tarmac, and 0 to 0.375 is dirt. Other U values fall through to the material-name
 				// checks below.
-				if (nfoClips.textureCoord.x > 0.375f && nfoClips.textureCoord.x < 0.75f)
+				if (tHit.textureCoord.x > 0.375f && tHit.textureCoord.x < 0.75f)
 				{
 					return "Tarmac";
 				}
-				else if (nfoClips.textureCoord.x > 0f && nfoClips.textureCoord.x < 0.375f)
+				else if (tHit.textureCoord.x > 0f && tHit.textureCoord.x < 0.375f)
 				{
 					return "Dirt";
 				}
