@@ -1169,15 +1169,14 @@ public class CarScriptMCar : MonoBehaviour
 			pWheelColliderRadius, 
 			gameObject.transform.FindChild(aCar + "Wheel_RB").transform.localPosition.z);
 		
-		// RRB1 is tied to the front pair and FRB1 to the rear pair.
-		AntiRollBarMCar RRB1 = gameObject.AddComponent<AntiRollBarMCar>();
-		AntiRollBarMCar FRB1 = gameObject.AddComponent<AntiRollBarMCar>();
+		AntiRollBarMCar frontAntiRollBar = gameObject.AddComponent<AntiRollBarMCar>();
+		AntiRollBarMCar rearAntiRollBar = gameObject.AddComponent<AntiRollBarMCar>();
 
-		RRB1.WheelL = wheelColliderLF.GetComponent<WheelCollider>();
-		RRB1.WheelR = wheelColliderRF.GetComponent<WheelCollider>();
+		frontAntiRollBar.WheelL = wheelColliderLF.GetComponent<WheelCollider>();
+		frontAntiRollBar.WheelR = wheelColliderRF.GetComponent<WheelCollider>();
 		
-		FRB1.WheelL = wheelColliderLB.GetComponent<WheelCollider>();
-		FRB1.WheelR = wheelColliderRB.GetComponent<WheelCollider>();
+		rearAntiRollBar.WheelL = wheelColliderLB.GetComponent<WheelCollider>();
+		rearAntiRollBar.WheelR = wheelColliderRB.GetComponent<WheelCollider>();
 	}
 	
 	private WheelCollider GetWheelColliderSettings(WheelCollider tWheelCollider)
