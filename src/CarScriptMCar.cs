@@ -1080,25 +1080,25 @@ public class CarScriptMCar : MonoBehaviour
 	
 	private void SpawnExhaustFlames()
 	{
-		foreach(GameObject exhaustStop in exhaustShifts)
+		foreach(GameObject tExhaustShift in exhaustShifts)
 		{
-			exhaustStop.PlayInChildren();
+			tExhaustShift.PlayInChildren();
 		}
 	}
 	
 	private void SpawnNitroOffFlames()
 	{
-		foreach(GameObject tNitroFlame in exhaustNitroOffs)
+		foreach(GameObject tExhaustNitroOff in exhaustNitroOffs)
 		{
-			tNitroFlame.PlayInChildren();
+			tExhaustNitroOff.PlayInChildren();
 		}
 	}
 	
 	private void SpawnThrottleOffFlames()
 	{
-		foreach(GameObject tNitroFlame in exhaustThrottleOffs)
+		foreach(GameObject tExhaustThrottleOff in exhaustThrottleOffs)
 		{
-			tNitroFlame.PlayInChildren();
+			tExhaustThrottleOff.PlayInChildren();
 		}
 	}
 	
