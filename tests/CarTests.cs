@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The jobs of the player car, run on the example's scene as the level joins the game's classes.
+/// What the player car does, run on the example's scene as the level joins the game's classes.
 /// </summary>
 public class CarTests : RaceTest
 {
